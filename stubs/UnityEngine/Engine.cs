@@ -121,15 +121,6 @@ namespace UnityEngine {
 			Run(routine);
 		}
 
-		// Unity stops an object's coroutines when it goes inactive.
-		internal static void StopCoroutinesOfInactive() {
-			foreach(Routine routine in routines) {
-				if(!routine.owner.gameObject.activeInHierarchy) {
-					routine.done = true;
-				}
-			}
-		}
-
 		private static void Run(Routine routine) {
 			try {
 				if(!routine.steps.MoveNext()) {

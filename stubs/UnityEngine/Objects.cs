@@ -71,12 +71,7 @@ namespace UnityEngine {
 		public void SetActive(bool value) {
 			bool was = activeInHierarchy;
 			activeSelf = value;
-			if(!Engine.running || was == activeInHierarchy) {
-				return;
-			}
-			if(was) {
-				Engine.StopCoroutinesOfInactive();
-			} else {
+			if(Engine.running && !was && activeInHierarchy) {
 				Activate();
 			}
 		}
