@@ -11,13 +11,18 @@ using Xunit;
 // The engine's state is global: one scene at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class GameTests {
+public class GameTests : IDisposable {
 	private readonly Scene scene;
+	private readonly string folder = Directory.CreateTempSubdirectory("planegame").FullName;
 
 	public GameTests() {
 		// Scenes started in the same second would share a screenshot folder: each gets its own.
-		Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory("planegame").FullName);
+		Directory.SetCurrentDirectory(folder);
 		scene = new Scene();
+	}
+
+	public void Dispose() {
+		Directory.Delete(folder, true);
 	}
 
 	private GameObject plane => scene.planeObject;
@@ -167,11 +172,11 @@ public class GameTests {
 	[Fact]
 	public void J10_ScreenshotsEveryOneAndAHalfSecondsAndOnP() {
 		scene.Run("75");
-		string folder = Directory.GetDirectories("ScreenCaptures").Single();
-		Assert.Empty(Directory.GetFiles(folder));
+		string captures = Directory.GetDirectories("ScreenCaptures").Single();
+		Assert.Empty(Directory.GetFiles(captures));
 		scene.Run("1 p");
-		Assert.Equal(new[] { "0.png", "1.png" }, Directory.GetFiles(folder).Select(Path.GetFileName).OrderBy(f => f));
-		Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(Path.Combine(folder, "0.png")).Take(4));
+		Assert.Equal(new[] { "0.png", "1.png" }, Directory.GetFiles(captures).Select(Path.GetFileName).OrderBy(f => f));
+		Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, File.ReadAllBytes(Path.Combine(captures, "0.png")).Take(4));
 	}
 
 	[Fact]
