@@ -27,10 +27,11 @@ public class GameTests : IDisposable {
 
 	private GameObject plane => scene.planeObject;
 	private List<GameObject> balloons => scene.balloonManagerObject.GetComponent<DynamicObjectManager>().Pool.GetActiveObjects();
+	private ObjectPooler bullets => plane.GetComponent<PlaneController>().bulletPoolObject.GetComponent<ObjectPooler>();
 
-	private string Start() {
+	private void Start() {
 		scene.Run("75");
-		return scene.Run("1 w");
+		scene.Run("1 w");
 	}
 
 	private static float Hud(string report, string label) {
@@ -76,7 +77,6 @@ public class GameTests : IDisposable {
 	[Fact]
 	public void J3_FireShootsFromEachGunInTurnAtMostEveryFiftiethOfASecond() {
 		Start();
-		ObjectPooler bullets = plane.GetComponent<PlaneController>().bulletPoolObject.GetComponent<ObjectPooler>();
 		scene.Run("1 x");
 		scene.Run("3 x");
 		Assert.Equal(58, Hud(scene.Run("1 x"), "Ammo"));
@@ -210,7 +210,7 @@ public class GameTests : IDisposable {
 		Start();
 		Assert.Equal(0, Hud(scene.Run("300 x"), "Ammo"));
 		scene.Run("30 x");
-		Assert.Empty(plane.GetComponent<PlaneController>().bulletPoolObject.GetComponent<ObjectPooler>().GetActiveObjects());
+		Assert.Empty(bullets.GetActiveObjects());
 	}
 
 	[Fact]

@@ -171,13 +171,12 @@ namespace UnityEngine {
 					}
 				}
 			}
-			foreach(var (a, b) in now) {
-				string message = touching.Contains((a, b)) ? "OnTriggerStay2D" : "OnTriggerEnter2D";
-				foreach(MonoBehaviour behaviour in a.gameObject.components.OfType<MonoBehaviour>().ToList()) {
-					Send(behaviour, message, b);
-				}
-				foreach(MonoBehaviour behaviour in b.gameObject.components.OfType<MonoBehaviour>().ToList()) {
-					Send(behaviour, message, a);
+			foreach(var pair in now) {
+				string message = touching.Contains(pair) ? "OnTriggerStay2D" : "OnTriggerEnter2D";
+				foreach(var (self, other) in new[] { pair, (pair.Item2, pair.Item1) }) {
+					foreach(MonoBehaviour behaviour in self.gameObject.components.OfType<MonoBehaviour>().ToList()) {
+						Send(behaviour, message, other);
+					}
 				}
 			}
 			touching = now;
