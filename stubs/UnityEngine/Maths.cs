@@ -68,6 +68,8 @@ namespace UnityEngine {
 	}
 
 	public static class Mathf {
+		public const float PI = (float)Math.PI;
+		public const float Deg2Rad = (float)(Math.PI / 180);
 		public static float Abs(float f) => Math.Abs(f);
 		public static float Sin(float f) => (float)Math.Sin(f);
 	}

@@ -139,7 +139,7 @@ public class PlaneController : MonoBehaviour {
 			rigidbody2D.velocity = rigidbody2D.velocity.normalized * MaxSpeed;
 		}
 		
-		rigidbody2D.angularVelocity = (rudder) * (-180f);
+		rigidbody2D.angularVelocity = rudder * -180f;
 	}
 	
 	private Vector3 GetLiftFromRotationAndSpeed(Quaternion rotation) {
@@ -148,7 +148,7 @@ public class PlaneController : MonoBehaviour {
 		if(lift > 1f) {
 			lift = 1f;
 		}
-		return new Vector3(0, lift * actualMaxLift * ((0.5f * Mathf.Sin(2 * (rotation.eulerAngles.z * 0.017453292f - 0.7853982f)) + 0.5f)));
+		return new Vector3(0, lift * actualMaxLift * (0.5f * Mathf.Sin(2 * (rotation.eulerAngles.z * Mathf.Deg2Rad - Mathf.PI / 4)) + 0.5f));
 	}
 	
 	public void AddAmmo(int amount) {
