@@ -177,62 +177,62 @@ public class DynamicObjectManager : MonoBehaviour {
 			// Balloon will appear in horizontal direction and has horizontal velocity
 			position.y = Random.Range(lowerBounds.y, upperBounds.y);
 			float firstLowerBound;
-			float secondLowerBound;
+			float secondUpperBound;
 			
 			// If operational boundaries are (0, 0) (ie, unuseable anyway), or if no part of the spawn zone is outside the operational boundaries (remember, x=(a, b) and x=(b, a) may both be true meaning a wide spawn zone will still enter it), then use the min boundaries.
 			if(OperationalBoundary.x == 0f || lowerBounds.x > -OperationalBoundary.x && upperBounds.x < OperationalBoundary.x) {
 				if(position.y < lowerMinBounds.y || position.y > upperMinBounds.y) {
 					// If in the top or bottom strip of the spawn zone, where balloon could spawn to the left or right of the camera.
 					firstLowerBound = Camera.main.transform.position.x;
-					secondLowerBound = Camera.main.transform.position.x;
+					secondUpperBound = Camera.main.transform.position.x;
 				} else {
 					// If in the centre strip of the spawn zone, where balloons shouldn't spawn in front of the camera.
 					// Keep in mind that these cordinates are in world space
 					firstLowerBound = upperMinBounds.x;
-					secondLowerBound = lowerMinBounds.x;
+					secondUpperBound = lowerMinBounds.x;
 				}
 
-				position.x = Camera.main.velocity.x > 0f ? Random.Range(firstLowerBound, upperBounds.x) : Random.Range(lowerBounds.x, secondLowerBound);
+				position.x = Camera.main.velocity.x > 0f ? Random.Range(firstLowerBound, upperBounds.x) : Random.Range(lowerBounds.x, secondUpperBound);
 			} else {
 				// If some part of spawn zone is outside one of the operational boundaries then spawn in the strip between the spawn zone limit and the min boundaries
 				if(lowerBounds.x == -OperationalBoundary.x) {
 					// If the edge of the spawn zone on the horizontal axis reaches over lower operational boundary, signalled if they're numerically the same, then spawn right of the camera.
 					// Keep in mind that these cordinates are in world space
 					firstLowerBound = upperMinBounds.x;
-					secondLowerBound = upperBounds.x;
+					secondUpperBound = upperBounds.x;
 				} else {
 					// Or else spawn on the left
 					firstLowerBound = lowerBounds.x;
-					secondLowerBound = lowerMinBounds.x;
+					secondUpperBound = lowerMinBounds.x;
 				}
-				position.x = Random.Range(firstLowerBound, secondLowerBound);
+				position.x = Random.Range(firstLowerBound, secondUpperBound);
 			}
 		} else {
 			// Balloon will appear in vertical direction and has vertical velocity
 			position.x = Random.Range(lowerBounds.x, upperBounds.x);
 			float firstLowerBound;
-			float secondLowerBound;
+			float secondUpperBound;
 			
 			if(OperationalBoundary.y == 0f || lowerBounds.y > -OperationalBoundary.y && upperBounds.y < OperationalBoundary.y) {
 				if(position.x < lowerMinBounds.x || position.x > upperMinBounds.x) {
 					firstLowerBound = Camera.main.transform.position.y;
-					secondLowerBound = Camera.main.transform.position.y;
+					secondUpperBound = Camera.main.transform.position.y;
 				} else {
 					firstLowerBound = upperMinBounds.y;
-					secondLowerBound = lowerMinBounds.y;
+					secondUpperBound = lowerMinBounds.y;
 				}
 				
-				position.y = Camera.main.velocity.y > 0f ? Random.Range(firstLowerBound, upperBounds.y) : Random.Range(lowerBounds.y, secondLowerBound);
+				position.y = Camera.main.velocity.y > 0f ? Random.Range(firstLowerBound, upperBounds.y) : Random.Range(lowerBounds.y, secondUpperBound);
 			} else {
 				if(lowerBounds.y == -OperationalBoundary.y) {
 					firstLowerBound = upperMinBounds.y;
-					secondLowerBound = upperBounds.y;
+					secondUpperBound = upperBounds.y;
 				} else {
 					firstLowerBound = lowerBounds.y;
-					secondLowerBound = lowerMinBounds.y;
+					secondUpperBound = lowerMinBounds.y;
 				}
 				
-				position.y = Random.Range(firstLowerBound, secondLowerBound);
+				position.y = Random.Range(firstLowerBound, secondUpperBound);
 			}
 		}
 		
