@@ -50,7 +50,7 @@ public class GameTests : IDisposable {
 	}
 
 	[Fact]
-	public void J1_StartShowsTheInstructionsAndWaitsForThrusterAfterOneAndAHalfSeconds() {
+	public void StartShowsTheInstructionsAndWaitsForThrusterAfterOneAndAHalfSeconds() {
 		string splash = scene.Run("10 w");
 		Assert.Contains("Press up or w to start", splash);
 		Assert.Contains("Score: 0", splash);
@@ -65,7 +65,7 @@ public class GameTests : IDisposable {
 	}
 
 	[Fact]
-	public void J2_RudderTurnsTheNoseAndThrusterPushesAlongItUpToMaxSpeed() {
+	public void RudderTurnsTheNoseAndThrusterPushesAlongItUpToMaxSpeed() {
 		Start();
 		scene.Run("25 d");
 		scene.Run("200 w");
@@ -75,7 +75,7 @@ public class GameTests : IDisposable {
 	}
 
 	[Fact]
-	public void J3_FireShootsFromEachGunInTurnAtMostEveryFiftiethOfASecond() {
+	public void FireShootsFromEachGunInTurnAtMostEveryFiftiethOfASecond() {
 		Start();
 		scene.Run("1 x");
 		scene.Run("3 x");
@@ -91,7 +91,7 @@ public class GameTests : IDisposable {
 	}
 
 	[Fact]
-	public void J4_ABulletPopsABalloonForFivePointsAndItsBasketFallsUnderAParachute() {
+	public void ABulletPopsABalloonForFivePointsAndItsBasketFallsUnderAParachute() {
 		Start();
 		GameObject balloon = Balloon(Color.white);
 		string popped = Shoot(balloon);
@@ -106,7 +106,7 @@ public class GameTests : IDisposable {
 	}
 
 	[Fact]
-	public void J5_TheSkyKeepsItsBalloonsAroundTheCameraAndNewOnesComeOutOfView() {
+	public void TheSkyKeepsItsBalloonsAroundTheCameraAndNewOnesComeOutOfView() {
 		Start();
 		GameObject gone = balloons[0];
 		gone.transform.position = new Vector3(100, 100);
@@ -120,7 +120,7 @@ public class GameTests : IDisposable {
 	}
 
 	[Fact]
-	public void J6_PoolsGrowToTheDensityAndSafeDisableAllWaitsForTheEndOfTheFrame() {
+	public void PoolsGrowToTheDensityAndSafeDisableAllWaitsForTheEndOfTheFrame() {
 		Start();
 		ObjectPooler starPool = UnityEngine.Object.FindObjectsOfType<DynamicObjectManager>().Single(m => m.density == 50).Pool;
 		Assert.Equal(50, starPool.GetActiveObjects().Count);
@@ -131,7 +131,7 @@ public class GameTests : IDisposable {
 	}
 
 	[Fact]
-	public void J7_TheTimerRunsOutIntoTheScoreAndUpStartsANewGame() {
+	public void TheTimerRunsOutIntoTheScoreAndUpStartsANewGame() {
 		Start();
 		string report = scene.Run("50");
 		Assert.Equal(29, Hud(report, "Time"), 1);
@@ -148,7 +148,7 @@ public class GameTests : IDisposable {
 	}
 
 	[Fact]
-	public void J8_TheCameraLeadsAFastPlaneByFiveUnits() {
+	public void TheCameraLeadsAFastPlaneByFiveUnits() {
 		Start();
 		Assert.Equal(new Vector3(0, 0, -10), scene.cameraObject.transform.position);
 		scene.Run("25 d");
@@ -160,7 +160,7 @@ public class GameTests : IDisposable {
 	}
 
 	[Fact]
-	public void J9_TheSpeedometerStaysOnScreenAndItsNeedleShowsTheSpeed() {
+	public void TheSpeedometerStaysOnScreenAndItsNeedleShowsTheSpeed() {
 		Start();
 		scene.Run("100 w");
 		Vector3 onScreen = Camera.main.WorldToViewportPoint(scene.speedometerObject.transform.position);
@@ -170,7 +170,7 @@ public class GameTests : IDisposable {
 	}
 
 	[Fact]
-	public void J10_ScreenshotsEveryOneAndAHalfSecondsAndOnP() {
+	public void ScreenshotsEveryOneAndAHalfSecondsAndOnP() {
 		scene.Run("75");
 		string captures = Directory.GetDirectories("ScreenCaptures").Single();
 		Assert.Empty(Directory.GetFiles(captures));
