@@ -59,13 +59,13 @@ public class DynamicObjectManager : MonoBehaviour {
 		if(OperationalBoundary.x > 0f) {
 			// Don't have any spawn zones outside the operational boundaries.
 			if(lowerBounds.x < -OperationalBoundary.x) {
-				float temp = -lowerBounds.x - OperationalBoundary.x;
-				lowerBounds.x += temp;
-				upperBounds.x += temp;
+				float overshoot = -lowerBounds.x - OperationalBoundary.x;
+				lowerBounds.x += overshoot;
+				upperBounds.x += overshoot;
 			} else if(upperBounds.x > OperationalBoundary.x) {
-				float temp = upperBounds.x - OperationalBoundary.x;
-				lowerBounds.x -= temp;
-				upperBounds.x -= temp;
+				float overshoot = upperBounds.x - OperationalBoundary.x;
+				lowerBounds.x -= overshoot;
+				upperBounds.x -= overshoot;
 			}
 		}
 
@@ -73,13 +73,13 @@ public class DynamicObjectManager : MonoBehaviour {
 		upperBounds.y = Camera.main.transform.position.y + spawnArea.y;
 		if(OperationalBoundary.y > 0f) {
 			if(lowerBounds.y < -OperationalBoundary.y) {
-				float temp = -lowerBounds.y - OperationalBoundary.y;
-				lowerBounds.y += temp;
-				upperBounds.y += temp;
+				float overshoot = -lowerBounds.y - OperationalBoundary.y;
+				lowerBounds.y += overshoot;
+				upperBounds.y += overshoot;
 			} else if(upperBounds.y > OperationalBoundary.y) {
-				float temp = upperBounds.y - OperationalBoundary.y;
-				lowerBounds.y -= temp;
-				upperBounds.y -= temp;
+				float overshoot = upperBounds.y - OperationalBoundary.y;
+				lowerBounds.y -= overshoot;
+				upperBounds.y -= overshoot;
 			}
 		}
 	}
@@ -91,13 +91,13 @@ public class DynamicObjectManager : MonoBehaviour {
 		upperMinBounds.x = Camera.main.transform.position.x + minArea.x;
 		if(OperationalBoundary.x > 0f) {
 			if(lowerMinBounds.x < -OperationalBoundary.x) {
-				float temp = -lowerMinBounds.x - OperationalBoundary.x;
-				lowerMinBounds.x += temp;
-				upperMinBounds.x += temp;
+				float overshoot = -lowerMinBounds.x - OperationalBoundary.x;
+				lowerMinBounds.x += overshoot;
+				upperMinBounds.x += overshoot;
 			} else if(upperMinBounds.x > OperationalBoundary.x) {
-				float temp = upperMinBounds.x - OperationalBoundary.x;
-				lowerMinBounds.x -= temp;
-				upperMinBounds.x -= temp;
+				float overshoot = upperMinBounds.x - OperationalBoundary.x;
+				lowerMinBounds.x -= overshoot;
+				upperMinBounds.x -= overshoot;
 			}
 		}
 		
@@ -105,13 +105,13 @@ public class DynamicObjectManager : MonoBehaviour {
 		upperMinBounds.y = Camera.main.transform.position.y + minArea.y;
 		if(OperationalBoundary.y > 0f) {
 			if(lowerMinBounds.y < -OperationalBoundary.y) {
-				float temp = -lowerMinBounds.y - OperationalBoundary.y;
-				lowerMinBounds.y += temp;
-				upperMinBounds.y += temp;
+				float overshoot = -lowerMinBounds.y - OperationalBoundary.y;
+				lowerMinBounds.y += overshoot;
+				upperMinBounds.y += overshoot;
 			} else if(upperMinBounds.y > OperationalBoundary.y) {
-				float temp = upperMinBounds.y - OperationalBoundary.y;
-				lowerMinBounds.y -= temp;
-				upperMinBounds.y -= temp;
+				float overshoot = upperMinBounds.y - OperationalBoundary.y;
+				lowerMinBounds.y -= overshoot;
+				upperMinBounds.y -= overshoot;
 			}
 		}
 	}
